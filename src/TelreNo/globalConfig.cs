@@ -55,11 +55,12 @@ namespace TelreNo
             getProcessId();
             try
             {
-                _appPath = System.Web.HttpRuntime.AppDomainAppPath;
+                _appPath = System.Web.HttpRuntime.AppDomainAppPath ?? AppDomain.CurrentDomain.BaseDirectory;
             }
             catch
             { 
-                // Fallback when the HttpRuntime lookup throws.
+                // Fallback when the HttpRuntime lookup throws or, as under Mono outside ASP.NET,
+                // gives null.
                 _appPath = AppDomain.CurrentDomain.BaseDirectory; 
             }
         }
