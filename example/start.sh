@@ -8,7 +8,7 @@ ROOT=$PWD
 RUN=/tmp/telreno-run
 need=""
 for p in mono-devel memcached nginx mono-fastcgi-server4 curl; do
-  dpkg -s "$p" >/dev/null 2>&1 || need="$need $p"
+  dpkg-query -W -f '${Status}' "$p" 2>/dev/null | grep -q "ok installed" || need="$need $p"
 done
 if [ -n "$need" ]; then
   apt-get update
