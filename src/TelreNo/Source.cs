@@ -198,6 +198,9 @@ namespace TelreNo
                 {
                     Logger.Warn(string.Format("ConfigCenter从源{0}获取数据失败，响应码={1}", globalConfig.Source,rsp.StatusCode));
                 }
+                // An unread response (an empty body) would keep its connection, and the third
+                // request to the source would then wait for the timeout.
+                rsp.Close();
 
             }
             catch (WebException e)

@@ -40,7 +40,11 @@ namespace TelreNo.Tests
         public void GetItem_reads_a_trimmed_key_and_refuses_a_blank_one()
         {
             Assert.Equal("hello from the config centre", Source.GetItem(" greeting "));
-            Assert.Null(Source.GetItem("no-such-item"));
+            // An empty answer must not hold on to its connection.
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 0; i < 3; i++)
+                Assert.Null(Source.GetItem("no-such-item"));
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10));
             Assert.Throws<ArgumentException>(() => Source.GetItem(null));
             Assert.Throws<ArgumentException>(() => Source.GetItem("  "));
         }
