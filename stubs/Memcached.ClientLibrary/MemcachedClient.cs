@@ -36,10 +36,10 @@ namespace Memcached.ClientLibrary
         public bool Replace(string key, object value, DateTime expiry) { return store("replace", key, value, expiry, null); }
         public bool Replace(string key, object value, DateTime expiry, int hash) { return store("replace", key, value, expiry, hash); }
 
-        public bool StoreCounter(string key, long value) { return StoreCounter(key, value, null); }
-        public bool StoreCounter(string key, long value, int hash) { return StoreCounter(key, value, (int?)hash); }
+        public bool StoreCounter(string key, long value) { return storeCounter(key, value, null); }
+        public bool StoreCounter(string key, long value, int hash) { return storeCounter(key, value, hash); }
 
-        private bool StoreCounter(string key, long value, int? hash)
+        private bool storeCounter(string key, long value, int? hash)
         {
             byte[] data = Encoding.ASCII.GetBytes(value.ToString());
             return command(key, hash, string.Format("set {0} 0 0 {1}", key, data.Length), data) == "STORED";
