@@ -136,8 +136,11 @@ namespace TelreNo
             // After onSourceChanged clears _mc, the next access rebuilds the client here.
             get
             {
+                // Read once, so a client cleared by onSourceChanged after the check is not
+                // returned as null.
+                MemcachedClient mc = _mc;
                 //双检锁定线程安全的单件模式
-                if (null == _mc)
+                if (null == mc)
                 {
                     lock (_locker)
                     {
@@ -145,9 +148,10 @@ namespace TelreNo
                         // init a second time.
                         if (null == _mc)
                             init();
+                        mc = _mc;
                     }
                 }
-                return _mc;
+                return mc;
             }
         }
 

@@ -121,6 +121,9 @@ namespace TelreNo
                 // No Expires is set, so this is a browser-session cookie. Cache entry lifetime is
                 // controlled separately by _timeout_minu.
                 HttpCookie cook = new HttpCookie(_COOK_SESSION_ID, ret);
+                // Hidden from page script; marked Secure when the request came over HTTPS.
+                cook.HttpOnly = true;
+                cook.Secure = HttpContext.Current.Request.IsSecureConnection;
                 HttpContext.Current.Response.SetCookie(cook);
                 isNew = true;
             }

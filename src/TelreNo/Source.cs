@@ -77,9 +77,9 @@ namespace TelreNo
 		{
 			_timer = new Timer(checkChanged, null, 0, 10000);
 
-			// Five fields are joined by '|': machine name, MachingMark, system name, process ID
-			// and app path. Only the machine name, system name and app path are URL-encoded.
-			_localInfo = string.Format("{0}|{1}|{2}|{3}|{4}", HttpUtility.UrlEncode(Environment.MachineName, Encoding.UTF8), globalConfig.MachingMark, HttpUtility.UrlEncode(globalConfig.SystemName, Encoding.UTF8), globalConfig.ProcessID, HttpUtility.UrlEncode(globalConfig.AppPath, Encoding.UTF8));
+			// Five fields are joined by '|': machine name, MachingMark, system name (empty when
+			// not set), process ID and app path. Only the machine name, system name and app path are URL-encoded.
+			_localInfo = string.Format("{0}|{1}|{2}|{3}|{4}", HttpUtility.UrlEncode(Environment.MachineName, Encoding.UTF8), globalConfig.MachingMark, HttpUtility.UrlEncode(globalConfig.GetProperty("system"), Encoding.UTF8), globalConfig.ProcessID, HttpUtility.UrlEncode(globalConfig.AppPath, Encoding.UTF8));
 		}
 
 		private static void onSourceItemChanged(SourceItemChangedEventArgs e)
@@ -99,11 +99,15 @@ namespace TelreNo
 		{
 			try
 			{
-				if (_items.Count == 0)
-					return;
+				string[] keys;
+				lock (_locker)
+				{
+					if (_items.Count == 0)
+						return;
 
-				string[] keys = new string[_items.Count];
-				_items.Keys.CopyTo(keys, 0);
+					keys = new string[_items.Count];
+					_items.Keys.CopyTo(keys, 0);
+				}
                 
                 // Values are matched to keys by position, so the server must answer in request
                 // order. A null result throws at the first index, and the catch below ends the
@@ -113,8 +117,11 @@ namespace TelreNo
 				for (int i = 0; i < keys.Length; i++)
 				{
                     string orgv;
+                    bool cached;
+                    lock (_locker)
+                        cached = _items.TryGetValue(keys[i], out orgv);
                     // Keys removed since the snapshot are skipped.
-                    if (_items.TryGetValue(keys[i], out orgv))
+                    if (cached)
                         if (tempVals[i] == null)
                         {
                             lock (_locker)
@@ -205,6 +212,9 @@ namespace TelreNo
             }
             catch (WebException e)
             {
+                // A non-OK status comes here with its response, which holds the connection until closed.
+                if (e.Response != null)
+                    e.Response.Close();
                 Logger.Error(string.Format("ConfigCenter访问源{0}获取数据失败，响应码={1}，异常信息：{2}", globalConfig.Source, e.Status, e.ToString()));
             }
 
@@ -234,9 +244,12 @@ namespace TelreNo
 			if (key == null || (key = key.Trim()).Length == 0)
 				throw new ArgumentException("key不能为null或空字符串");
 			string value;
-			if (_items.TryGetValue(key, out value))
+			lock (_locker)
 			{
-				return value;
+				if (_items.TryGetValue(key, out value))
+				{
+					return value;
+				}
 			}
             value = getSingleFromServer(key);
 			// Only non-empty values are cached and polled. Null or empty values are returned but

@@ -71,12 +71,13 @@ namespace TelreNo
             StringBuilder sb = new StringBuilder();
             using (ManagementClass mc = new ManagementClass("Win32_Processor"))
             {
-                ManagementObjectCollection moc = mc.GetInstances();
+                using (ManagementObjectCollection moc = mc.GetInstances())
                 foreach (ManagementObject one in moc)
                 {
-                    // The ProcessorId of every CPU is concatenated without a separator. The result
-                    // is MachingMark, which goes into ProcessOnly keys.
-                    sb.Append(one.Properties["ProcessorId"].Value.ToString());
+                    // The ProcessorId of every CPU is concatenated without a separator; a processor
+                    // that reports none adds nothing. The result is MachingMark, which goes into
+                    // ProcessOnly keys.
+                    sb.Append(one.Properties["ProcessorId"].Value);
                     one.Dispose();
                 }
             }

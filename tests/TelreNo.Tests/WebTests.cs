@@ -24,6 +24,13 @@ namespace TelreNo.Tests
         /// </summary>
         public class SessionHost : MarshalByRefObject
         {
+            private class HttpsRequest : SimpleWorkerRequest
+            {
+                public HttpsRequest() : base("Default.ashx", "", new StringWriter()) { }
+
+                public override bool IsSecure() { return true; }
+            }
+
             private static HttpContext request(HttpCookie cookie)
             {
                 HttpContext context = new HttpContext(new SimpleWorkerRequest("Default.ashx", "", new StringWriter()));
@@ -39,7 +46,11 @@ namespace TelreNo.Tests
                 Session session = Session.Current;
                 Assert.True(session.IsNewSession);
                 Assert.Same(session, Session.Current);
-                Assert.Equal(session.SessionID, first.Response.Cookies["Lanrirex_SessionId"].Value);
+                HttpCookie cookie = first.Response.Cookies["Lanrirex_SessionId"];
+                Assert.Equal(session.SessionID, cookie.Value);
+                // Hidden from script; Secure only over HTTPS, where it still comes back.
+                Assert.True(cookie.HttpOnly);
+                Assert.False(cookie.Secure);
                 session["visits"] = 3;
                 Assert.Equal(3, Memcached.Get(DataConfine.Global, "_session$" + session.SessionID + "$visits"));
 
@@ -50,6 +61,10 @@ namespace TelreNo.Tests
                 var e = Assert.Throws<Exception>(() => Session.Current["bad"] = new NotSerializable());
                 Assert.StartsWith("Session未能设置成功，Key=bad", e.Message);
                 Assert.IsType<UnSerializableExcepiton>(e.InnerException);
+
+                HttpContext https = HttpContext.Current = new HttpContext(new HttpsRequest());
+                Assert.True(Session.Current.IsNewSession);
+                Assert.True(https.Response.Cookies["Lanrirex_SessionId"].Secure);
             }
         }
 
