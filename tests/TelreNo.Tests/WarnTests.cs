@@ -49,7 +49,7 @@ namespace TelreNo.Tests
         [Fact]
         public void JsonSerialize_writes_the_item_and_nothing_for_null()
         {
-            Assert.Equal("{\"Item\":{\"Key\":\"sys\",\"Value\":\"text\"}}", Warn.JsonSerialize(new q<k<string, string>>(new k<string, string>("sys", "text"))));
+            Assert.Equal("{\"Item\":{\"Key\":\"sys\",\"Value\":\"text\"}}", Warn.JsonSerialize(new ItemBody<KeyValue<string, string>>(new KeyValue<string, string>("sys", "text"))));
             Assert.Equal("", Warn.JsonSerialize(null));
         }
     }

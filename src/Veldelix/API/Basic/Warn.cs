@@ -23,7 +23,7 @@ namespace Veldelix.API.Basic
             }
             try
             {
-                var o = new q<k<string, string>>(new k<string, string>(sysKey, exception.Message));
+                var o = new ItemBody<KeyValue<string, string>>(new KeyValue<string, string>(sysKey, exception.Message));
                 // Synchronous call with a 20000 ms (20 s) timeout, so the caller can block that
                 // long.
                 ret = Request(_url + "warn/syskey/post", "POST", "application/json", Encoding.UTF8, 20000, "zh-cn", JsonSerialize(o));
@@ -48,7 +48,7 @@ namespace Veldelix.API.Basic
             }
             try
             {
-                var o = new q<k<string, string>>(new k<string, string>(sysKey, text));
+                var o = new ItemBody<KeyValue<string, string>>(new KeyValue<string, string>(sysKey, text));
                 ret = Request(_url + "warn/syskey/post", "POST", "application/json", Encoding.UTF8, 20000, "zh-cn", JsonSerialize(o));
             }
             catch (Exception ex)

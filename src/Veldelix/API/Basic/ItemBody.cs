@@ -3,10 +3,10 @@ namespace Veldelix.API.Basic
     /// <summary>
     /// The body that Warn serializes around one item.
     /// </summary>
-    public class q<T>
+    public class ItemBody<T>
     {
         public T Item { get; set; }
-        public q(T item)
+        public ItemBody(T item)
         {
             Item = item;
         }

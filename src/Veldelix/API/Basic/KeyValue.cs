@@ -3,11 +3,11 @@ namespace Veldelix.API.Basic
     /// <summary>
     /// A pair of values, sent by Warn as the system key and the text.
     /// </summary>
-    public class k<TK, TV>
+    public class KeyValue<TK, TV>
     {
         public TK Key { get; set; }
         public TV Value { get; set; }
-        public k(TK key, TV value)
+        public KeyValue(TK key, TV value)
         {
             Key = key;
             Value = value;
