@@ -174,7 +174,7 @@ namespace TelreNo
         /// <summary>
         /// Builds the key that is actually stored, with "$" as separator. For system "shop" and key
         /// "u1": Global gives "u1", BalanceSystem gives "shop$u1", and ProcessOnly gives
-        /// "&lt;MachingMark&gt;$shop$&lt;pid&gt;$u1". Any other range value yields null.
+        /// "&lt;MachineMark&gt;$shop$&lt;pid&gt;$u1". Any other range value yields null.
         /// </summary>
         private static string getFullKey(DataConfine range, string key)
         {
@@ -187,7 +187,7 @@ namespace TelreNo
                 case DataConfine.ProcessOnly:
                     // Machine mark and process id are part of the key. Another process, or the
                     // same program after a restart, never reads these entries.
-                    return string.Format("{0}${1}${2}${3}", globalConfig.MachingMark, globalConfig.SystemName, globalConfig.ProcessID,key);
+                    return string.Format("{0}${1}${2}${3}", globalConfig.MachineMark, globalConfig.SystemName, globalConfig.ProcessID,key);
                 default:
                     return null;
             }

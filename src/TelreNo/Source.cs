@@ -77,10 +77,10 @@ namespace TelreNo
 		{
 			_timer = new Timer(checkChanged, null, 0, 10000);
 
-			// Five fields are joined by '|': machine name, MachingMark, system name (empty when
+			// Five fields are joined by '|': machine name, MachineMark, system name (empty when
 			// not set), process ID and app path. Only the machine name, system name and app path
 			// are URL-encoded.
-			_localInfo = string.Format("{0}|{1}|{2}|{3}|{4}", HttpUtility.UrlEncode(Environment.MachineName, Encoding.UTF8), globalConfig.MachingMark, HttpUtility.UrlEncode(globalConfig.GetProperty("system"), Encoding.UTF8), globalConfig.ProcessID, HttpUtility.UrlEncode(globalConfig.AppPath, Encoding.UTF8));
+			_localInfo = string.Format("{0}|{1}|{2}|{3}|{4}", HttpUtility.UrlEncode(Environment.MachineName, Encoding.UTF8), globalConfig.MachineMark, HttpUtility.UrlEncode(globalConfig.GetProperty("system"), Encoding.UTF8), globalConfig.ProcessID, HttpUtility.UrlEncode(globalConfig.AppPath, Encoding.UTF8));
 		}
 
 		private static void onSourceItemChanged(SourceItemChangedEventArgs e)

@@ -75,7 +75,7 @@ namespace TelreNo
                 foreach (ManagementObject one in moc)
                 {
                     // The ProcessorId of every CPU is concatenated without a separator; a processor
-                    // that reports none adds nothing. The result is MachingMark, which goes into
+                    // that reports none adds nothing. The result is MachineMark, which goes into
                     // ProcessOnly keys.
                     sb.Append(one.Properties["ProcessorId"].Value);
                     one.Dispose();
@@ -121,7 +121,7 @@ namespace TelreNo
         /// <summary>
         /// 机器唯一识别标识
         /// </summary>
-        public static string MachingMark
+        public static string MachineMark
         {
             get
             {
