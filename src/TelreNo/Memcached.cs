@@ -92,7 +92,6 @@ namespace TelreNo
                     throw new Exception(msg);
                 }
             }
-            {
             // The pool is fetched from SockIOPool on every init rather than kept in a field, so a
             // rebuild reconfigures it again with the new server list.
             SockIOPool pool = SockIOPool.GetInstance();
@@ -124,7 +123,6 @@ namespace TelreNo
                 _bindedSource = true;
             }
             Logger.Info(string.Format("初始化Memcached,服务器:{0}",serverline));
-            }
         }
 
 
